@@ -1,0 +1,109 @@
+using System.Threading;
+using System.Runtime.CompilerServices;
+
+using DownloaderParamReader;
+
+namespace Ctrl
+{
+	/// <summary>
+	/// High level class to control various event-driven processes, such as image integrity checking and update processes. 
+	/// </summary>
+	public class CCtrl_Main 
+	{
+		/// <summary>
+		/// Manual-reset events stay signalled after Set until they are reset.
+		/// </summary>
+		public ManualResetEvent m_EventStop;
+		public ManualResetEvent m_EventPause;
+		public ManualResetEvent m_EventResume;
+		private uint m_iEvents;
+		// Controls the main process of downloading
+		private CProcThread m_pProcClass;
+		// Will contain the thread with the process of downloading
+		private Thread m_pProcThread;
+		private string m_XMLFileName;
+		private bool m_bPause;
+		private Ctrl.CCtrlErrorDetail m_ErrorDetail;
+		// constructor
+		#region "constructor and destructor"
+		public CCtrl_Main()
+		{
+			/// <summary>
+			/// Constructor
+			/// </summary>
+			m_EventStop = new ManualResetEvent(false);
+			m_EventPause = new ManualResetEvent(false);
+			m_EventResume = new ManualResetEvent(false);
+			m_ErrorDetail = new CCtrlErrorDetail();
+		}
+		#endregion
+		#region public methods
+		/// <summary>
+		/// Cancel the download process
+		/// </summary>
+		/// <returns>
+		/// returns DWNLDR_SN_E_NO_ERROR if the interruption requirement was successfully processed.
+		/// returns DWNLDR_SN_E_COPY_NOT_READY if there's no working thread
+		/// </returns>
+		public int Cancel() 
+		{
+			// Clearing the pause flag lets Pause be accepted again after a cancel while the thread
+			// is still alive.
+			if((m_pProcThread!=null) && (m_pProcThread.IsAlive)){
+				m_EventStop.Set();
+				m_bPause = false;
+				return 0;
+			}
+			else{
+				m_ErrorDetail.SetError(CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_NO_DWNLDR);
+				return 207;//no download thread or it has terminated
+			}
+		}
+
+		/// <summary>
+		/// Results are 0 on success, 207 with no live thread, 208 if already paused and 209 for
+		/// Resume when not paused. m_bPause only tracks requests made through this class.
+		/// </summary>
+		public int Pause()
+		{
+			if((m_pProcThread!=null) && (m_pProcThread.IsAlive)){
+				if(m_bPause == true){
+					m_ErrorDetail.SetError(CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_PAUSED);
+					return 208;//already paused
+				}
+				else{
+					m_EventPause.Set();
+					m_bPause = true;
+					return 0;
+				}
+			}
+			else{
+				m_ErrorDetail.SetError(CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_NO_DWNLDR);
+				return 207;//no download thread or it has terminated
+			}
+		}
+
+		public int Resume()
+		{
+			if((m_pProcThread != null) && (m_pProcThread.IsAlive)){
+				if(m_bPause == false){
+					m_ErrorDetail.SetError(CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_NOT_PAUSED);
+					return 209;
+				}
+				else{
+					m_EventResume.Set();
+					m_bPause = false;
+					return 0;
+				}
+			}
+			else{
+				m_ErrorDetail.SetError(CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_NO_DWNLDR);
+				return 207;
+			}
+		}
+		#endregion
+		private void _DbgTrace(string pStr)
+		{
+		}
+	}
+}
