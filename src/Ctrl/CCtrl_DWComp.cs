@@ -48,6 +48,25 @@ namespace Ctrl
 		private int m_iErrorCode;
 		private CCtrlErrorDetail m_ErrorDetail;
 
+		/// <summary>
+		/// Throws when initialize() fails, such as for a missing TargetDir.
+		/// </summary>
+		public CCtrl_DWComp(DownloaderParamReader.CParamReader pParam)
+		{
+			m_ParamReader = pParam;
+			m_DwComp = new DWComp.CDWComp(pParam);
+			m_StatusMsg = new StatusMsgForNet();
+			m_ErrorDetail = new CCtrlErrorDetail();
+			m_CurrentStage = IgStageCode.CTRL_STS_DW_ON_INITIALIZE;
+			if(m_DwComp.initialize() != true){
+				throw new IOException(GetLastError());
+			}
+			m_pFuncTbl = new DWProc[]{ SetFilePath, CopyImage, VerifyImage };
+			m_iTotalFuncNum = m_pFuncTbl.Length;
+			m_bCFileCompletion = new bool[pParam.m_ImageFiles.Length];
+			m_bVFileCompletion = new bool[pParam.m_ImageFiles.Length];
+		}
+
 
 		#region public methods
 		/// <summary>
@@ -96,9 +115,82 @@ namespace Ctrl
 			pMsg.fPerc = m_StatusMsg.fPerc;
 		}
 
+		public bool Cancel()
+		{
+			m_bNeedToTerminate = true;
+			SetStage(IgStageCode.CTRL_STS_DW_COMPLETE_TERMINATION, m_StatusMsg.fPerc);
+			return true;
+		}
+
+		public bool Pause()
+		{
+			SetStage(IgStageCode.CTRL_STS_DW_COMPLETE_PAUSE, m_StatusMsg.fPerc);
+			return true;
+		}
+
+		public bool Resume()
+		{
+			SetStage(IgStageCode.CTRL_STS_DW_COMPLETE_RESUME, m_StatusMsg.fPerc);
+			return true;
+		}
+
 		#endregion
 
 		#region private methods
+		private bool SetFilePath()
+		{
+			if(m_DwComp.setRelativeFilePath() != true){
+				return SetStepError(CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_COPY);
+			}
+			m_bGoNext = true;
+			SetStage(IgStageCode.CTRL_STS_DW_COMPLETE_SET_FILE_PATH, 0);
+			return true;
+		}
+
+		private bool CopyImage()
+		{
+			return RunFileStep(m_bCFileCompletion, m_DwComp.copyImageFile, IgStageCode.CTRL_STS_DW_ON_COPY_IMAGE, CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_COPY);
+		}
+
+		private bool VerifyImage()
+		{
+			return RunFileStep(m_bVFileCompletion, m_DwComp.verifyImageFile, IgStageCode.CTRL_STS_DW_ON_VERIFY_IMAGE, CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_VERIFY);
+		}
+
+		/// <summary>
+		/// Handles the first file not yet done. After the last file the status is the stage's
+		/// COMPLETE code, which follows its ON code.
+		/// </summary>
+		private bool RunFileStep(bool[] pCompletion, Func<string, bool> pStep, IgStageCode eStage, CCtrlErrorDetail.ControllerErrorCode eError)
+		{
+			int iIdx = Array.IndexOf(pCompletion, false);
+			m_CurrentFile = m_ParamReader.m_ImageFiles[iIdx];
+			if(pStep(m_CurrentFile) != true){
+				return SetStepError(eError);
+			}
+			pCompletion[iIdx] = true;
+			m_bGoNext = (iIdx == pCompletion.Length - 1);
+			SetStage(m_bGoNext ? eStage + 1 : eStage, 100f * (iIdx + 1) / pCompletion.Length);
+			return true;
+		}
+
+		private bool SetStepError(CCtrlErrorDetail.ControllerErrorCode eError)
+		{
+			m_iErrorCode = (int)eError;
+			m_ErrorDetail.SetError(eError);
+			_DbgTrace(GetLastError());
+			return false;
+		}
+
+		/// <summary>
+		/// The stage's name is the status message.
+		/// </summary>
+		private void SetStage(IgStageCode eStage, float fPerc)
+		{
+			m_CurrentStage = eStage;
+			SetStatus(0, (int)eStage, eStage.ToString(), m_CurrentFile, fPerc);
+		}
+
 		private string GetLastError()
 		{
 			return m_DwComp.GetLastError();

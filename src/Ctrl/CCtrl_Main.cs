@@ -35,9 +35,31 @@ namespace Ctrl
 			m_EventPause = new ManualResetEvent(false);
 			m_EventResume = new ManualResetEvent(false);
 			m_ErrorDetail = new CCtrlErrorDetail();
+			m_pProcClass = new CProcThread(m_EventStop, m_EventPause, m_EventResume);
 		}
 		#endregion
 		#region public methods
+		/// <summary>
+		/// Starts the download thread on the parameter file pXMLFileName; returns 0.
+		/// </summary>
+		public int Start(string pXMLFileName)
+		{
+			m_XMLFileName = pXMLFileName;
+			m_EventStop.Reset();
+			m_EventPause.Reset();
+			m_EventResume.Reset();
+			m_bPause = false;
+			m_pProcClass.SetXMLFile(m_XMLFileName);
+			m_pProcThread = new Thread(m_pProcClass.Run);
+			m_pProcThread.Start();
+			return 0;
+		}
+
+		unsafe public void GetStatus(IGMsg.StatusMsg * pSts)
+		{
+			m_pProcClass.GetStatus(pSts);
+		}
+
 		/// <summary>
 		/// Cancel the download process
 		/// </summary>

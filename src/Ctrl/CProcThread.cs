@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Runtime.InteropServices;
+using IGMsg;
 
 namespace Ctrl
 {
@@ -33,7 +34,65 @@ namespace Ctrl
 		private CCtrlErrorDetail m_ErrorDetail;
 		private Ctrl_StatusCode m_Stage;
 
+		public CProcThread(ManualResetEvent pStop, ManualResetEvent pPause, ManualResetEvent pResume)
+		{
+			m_ThreadStop = pStop;
+			m_ThreadPause = pPause;
+			m_ThreadResume = pResume;
+			m_ErrorDetail = new CCtrlErrorDetail();
+			m_StatusMsg = new StatusMsgForNet();
+			m_FileStatus = new StatusMsgForNet();
+		}
+
 		#region public methods
+		/// <summary>
+		/// Called before the thread starts, so that GetStatus no longer answers as idle.
+		/// </summary>
+		public void SetXMLFile(string pXMLFile)
+		{
+			m_XMLFile = pXMLFile;
+			SetStatus(0, (int)Ctrl_StatusCode.CTRL_STS_INITIALIZE, Ctrl_StatusCode.CTRL_STS_INITIALIZE.ToString(), m_XMLFile, 0);
+			m_Stage = Ctrl_StatusCode.CTRL_STS_INITIALIZE;
+		}
+
+		/// <summary>
+		/// The thread body. Between component steps it answers the stop, pause and resume events.
+		/// </summary>
+		public void Run()
+		{
+			int iRet = 0;
+
+			if(InitComponents(new DownloaderParamReader.CParamReader(m_XMLFile)) != true){
+				SetStatus(1, m_iErrorCode, m_ErrorDetail.GetLastErrorDescription(), m_XMLFile, -1);
+				iRet = 1;
+			}
+			while(iRet == 0){
+				if(m_ThreadPause.WaitOne(0)){
+					m_ThreadPause.Reset();
+					OnPause();
+					CopyStatus();
+					if(WaitHandle.WaitAny(new WaitHandle[]{ m_ThreadResume, m_ThreadStop }) == 0){
+						m_ThreadResume.Reset();
+						OnResume();
+						CopyStatus();
+					}
+				}
+				if(m_ThreadStop.WaitOne(0)){
+					OnCancel();
+					iRet = 1;
+				}
+				else{
+					iRet = (m_Stage == Ctrl_StatusCode.CTRL_STS_ON_IG) ? m_pIgComp.CallNextFunc() : m_pDwComp.CallNextFunc();
+				}
+				CopyStatus();
+				if((iRet == 2) && (m_Stage == Ctrl_StatusCode.CTRL_STS_ON_IG)){
+					m_Stage = Ctrl_StatusCode.CTRL_STS_ON_DW;
+					iRet = 0;
+				}
+			}
+			m_Stage = Ctrl_StatusCode.CTRL_STS_TERMINATE;
+		}
+
 		/// <summary>
 		/// In a non-idle stage both strings are copied into unmanaged ANSI memory that this method
 		/// does not free. pMsgStr and pMsgDesc point to the same block, so it may be released only
@@ -65,8 +124,8 @@ namespace Ctrl
 
 		#region private methods
 		/// <summary>
-		/// Either construction failing sets error 218 and returns false. Only the first failure
-		/// also records an error detail. Flags 8 and 16 mark which component was built.
+		/// Either construction failing sets error 218, records its error detail and returns false.
+		/// Flags 8 and 16 mark which component was built.
 		/// </summary>
 		private bool InitComponents(DownloaderParamReader.CParamReader pParam)
 		{
@@ -86,6 +145,7 @@ namespace Ctrl
 			}
 			catch(Exception){
 				m_iErrorCode = 218;
+				m_ErrorDetail.SetError(CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_INIT);
 				return false;
 			}
 
@@ -108,6 +168,17 @@ namespace Ctrl
 			m_StatusMsg.pMsgStr			= pchMsgStr;
 			m_StatusMsg.pFileName		= pchFileName;
 			m_StatusMsg.fPerc			= fPerc;
+		}
+
+		private void CopyStatus()
+		{
+			if(m_Stage == Ctrl_StatusCode.CTRL_STS_ON_IG){
+				m_pIgComp.GetStatus(m_FileStatus);
+			}
+			else{
+				m_pDwComp.GetStatus(m_FileStatus);
+			}
+			SetStatus(m_FileStatus.iType, m_FileStatus.iStatusNum, m_FileStatus.pMsgStr, m_FileStatus.pFileName, m_FileStatus.fPerc);
 		}
 
 		private void _DbgTrace(string pStr)
