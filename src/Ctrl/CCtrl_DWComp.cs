@@ -9,7 +9,7 @@ namespace Ctrl
 {
 	public class CCtrl_DWComp
 	{
-		private enum IgStageCode
+		private enum DwStageCode
 		{
 			CTRL_STS_IDLE = 0x00,								//stand-by for commands
 			CTRL_STS_DW_ON_INITIALIZE = 0x01,					//performing initialize()
@@ -31,7 +31,7 @@ namespace Ctrl
 		public DWProc[] m_pFuncTbl;
 		private DWComp.CDWComp m_DwComp;
 		private bool m_bNeedToTerminate;
-		private IgStageCode m_CurrentStage;
+		private DwStageCode m_CurrentStage;
 
 		private int m_iTotalFuncNum;
 		private int m_iCurrentIdx;
@@ -57,7 +57,7 @@ namespace Ctrl
 			m_DwComp = new DWComp.CDWComp(pParam);
 			m_StatusMsg = new StatusMsgForNet();
 			m_ErrorDetail = new CCtrlErrorDetail();
-			m_CurrentStage = IgStageCode.CTRL_STS_DW_ON_INITIALIZE;
+			m_CurrentStage = DwStageCode.CTRL_STS_DW_ON_INITIALIZE;
 			if(m_DwComp.initialize() != true){
 				throw new IOException(GetLastError());
 			}
@@ -118,19 +118,19 @@ namespace Ctrl
 		public bool Cancel()
 		{
 			m_bNeedToTerminate = true;
-			SetStage(IgStageCode.CTRL_STS_DW_COMPLETE_TERMINATION, m_StatusMsg.fPerc);
+			SetStage(DwStageCode.CTRL_STS_DW_COMPLETE_TERMINATION, m_StatusMsg.fPerc);
 			return true;
 		}
 
 		public bool Pause()
 		{
-			SetStage(IgStageCode.CTRL_STS_DW_COMPLETE_PAUSE, m_StatusMsg.fPerc);
+			SetStage(DwStageCode.CTRL_STS_DW_COMPLETE_PAUSE, m_StatusMsg.fPerc);
 			return true;
 		}
 
 		public bool Resume()
 		{
-			SetStage(IgStageCode.CTRL_STS_DW_COMPLETE_RESUME, m_StatusMsg.fPerc);
+			SetStage(DwStageCode.CTRL_STS_DW_COMPLETE_RESUME, m_StatusMsg.fPerc);
 			return true;
 		}
 
@@ -143,25 +143,25 @@ namespace Ctrl
 				return SetStepError(CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_COPY);
 			}
 			m_bGoNext = true;
-			SetStage(IgStageCode.CTRL_STS_DW_COMPLETE_SET_FILE_PATH, 0);
+			SetStage(DwStageCode.CTRL_STS_DW_COMPLETE_SET_FILE_PATH, 0);
 			return true;
 		}
 
 		private bool CopyImage()
 		{
-			return RunFileStep(m_bCFileCompletion, m_DwComp.copyImageFile, IgStageCode.CTRL_STS_DW_ON_COPY_IMAGE, CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_COPY);
+			return RunFileStep(m_bCFileCompletion, m_DwComp.copyImageFile, DwStageCode.CTRL_STS_DW_ON_COPY_IMAGE, CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_COPY);
 		}
 
 		private bool VerifyImage()
 		{
-			return RunFileStep(m_bVFileCompletion, m_DwComp.verifyImageFile, IgStageCode.CTRL_STS_DW_ON_VERIFY_IMAGE, CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_VERIFY);
+			return RunFileStep(m_bVFileCompletion, m_DwComp.verifyImageFile, DwStageCode.CTRL_STS_DW_ON_VERIFY_IMAGE, CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_VERIFY);
 		}
 
 		/// <summary>
 		/// Handles the first file not yet done. After the last file the status is the stage's
 		/// COMPLETE code, which follows its ON code.
 		/// </summary>
-		private bool RunFileStep(bool[] pCompletion, Func<string, bool> pStep, IgStageCode eStage, CCtrlErrorDetail.ControllerErrorCode eError)
+		private bool RunFileStep(bool[] pCompletion, Func<string, bool> pStep, DwStageCode eStage, CCtrlErrorDetail.ControllerErrorCode eError)
 		{
 			int iIdx = Array.IndexOf(pCompletion, false);
 			m_CurrentFile = m_ParamReader.m_ImageFiles[iIdx];
@@ -185,7 +185,7 @@ namespace Ctrl
 		/// <summary>
 		/// The stage's name is the status message.
 		/// </summary>
-		private void SetStage(IgStageCode eStage, float fPerc)
+		private void SetStage(DwStageCode eStage, float fPerc)
 		{
 			m_CurrentStage = eStage;
 			SetStatus(0, (int)eStage, eStage.ToString(), m_CurrentFile, fPerc);
