@@ -191,44 +191,44 @@ namespace Ctrl
 		/// </summary>
 		private bool OnCancel()
 		{
-			bool iSts = false;
+			bool bSts = false;
 
 			if (m_Stage == Ctrl_StatusCode.CTRL_STS_ON_IG){
-				iSts = m_pIgComp.Cancel();
+				bSts = m_pIgComp.Cancel();
 			}
 			else if(m_Stage == Ctrl_StatusCode.CTRL_STS_ON_DW){
-				iSts = m_pDwComp.Cancel();
+				bSts = m_pDwComp.Cancel();
 			}
 			
-			return iSts;
+			return bSts;
 		}
 
 		private bool OnPause()
 		{
-			bool iSts = false;
+			bool bSts = false;
 
 			if (m_Stage == Ctrl_StatusCode.CTRL_STS_ON_IG){
-				iSts = m_pIgComp.Pause();
+				bSts = m_pIgComp.Pause();
 			}
 			else if(m_Stage == Ctrl_StatusCode.CTRL_STS_ON_DW){
-				iSts = m_pDwComp.Pause();
+				bSts = m_pDwComp.Pause();
 			}
 			
-			return iSts;
+			return bSts;
 		}
 
 		private bool OnResume()
 		{
-			bool iSts = false;
+			bool bSts = false;
 
 			if (m_Stage == Ctrl_StatusCode.CTRL_STS_ON_IG){
-				iSts = m_pIgComp.Resume();
+				bSts = m_pIgComp.Resume();
 			}
 			else if(m_Stage == Ctrl_StatusCode.CTRL_STS_ON_DW){
-				iSts = m_pDwComp.Resume();
+				bSts = m_pDwComp.Resume();
 			}            
 
-			return iSts;
+			return bSts;
 		}
 
 		#endregion
