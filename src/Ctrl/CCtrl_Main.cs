@@ -78,7 +78,7 @@ namespace Ctrl
 			}
 			else{
 				m_ErrorDetail.SetError(CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_NO_DWNLDR);
-				return 207;//no download thread or it has terminated
+				return (int)CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_NO_DWNLDR;//no download thread or it has terminated
 			}
 		}
 
@@ -91,7 +91,7 @@ namespace Ctrl
 			if((m_pProcThread!=null) && (m_pProcThread.IsAlive)){
 				if(m_bPause == true){
 					m_ErrorDetail.SetError(CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_PAUSED);
-					return 208;//already paused
+					return (int)CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_PAUSED;//already paused
 				}
 				else{
 					m_EventPause.Set();
@@ -101,7 +101,7 @@ namespace Ctrl
 			}
 			else{
 				m_ErrorDetail.SetError(CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_NO_DWNLDR);
-				return 207;//no download thread or it has terminated
+				return (int)CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_NO_DWNLDR;//no download thread or it has terminated
 			}
 		}
 
@@ -110,7 +110,7 @@ namespace Ctrl
 			if((m_pProcThread != null) && (m_pProcThread.IsAlive)){
 				if(m_bPause == false){
 					m_ErrorDetail.SetError(CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_NOT_PAUSED);
-					return 209;
+					return (int)CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_NOT_PAUSED;
 				}
 				else{
 					m_EventResume.Set();
@@ -120,7 +120,7 @@ namespace Ctrl
 			}
 			else{
 				m_ErrorDetail.SetError(CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_NO_DWNLDR);
-				return 207;
+				return (int)CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_NO_DWNLDR;
 			}
 		}
 		#endregion

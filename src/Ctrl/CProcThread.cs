@@ -112,7 +112,7 @@ namespace Ctrl
 			}
 			else{
 				pSts->iType = 1;
-				pSts->iStatusNum = 207;
+				pSts->iStatusNum = (int)CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_NO_DWNLDR;
 				pSts->pFileName = (int*)0;
 				pSts->pMsgStr = (int*)0;
 				pSts->fPerc = 0.0f;
@@ -134,7 +134,7 @@ namespace Ctrl
 				m_ProcessFlag |= 8u;
 			}
 			catch(Exception){
-				m_iErrorCode = 218;
+				m_iErrorCode = (int)CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_INIT;
 				m_ErrorDetail.SetError(CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_INIT);
 				return false;
 			}
@@ -144,7 +144,7 @@ namespace Ctrl
 				m_ProcessFlag |= 16u;
 			}
 			catch(Exception){
-				m_iErrorCode = 218;
+				m_iErrorCode = (int)CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_INIT;
 				m_ErrorDetail.SetError(CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_INIT);
 				return false;
 			}
