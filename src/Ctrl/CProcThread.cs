@@ -105,18 +105,16 @@ namespace Ctrl
 				pSts->iStatusNum	= m_StatusMsg.iStatusNum;
 				pSts->fPerc			= m_StatusMsg.fPerc;
 
-				IntPtr pmem = Marshal.StringToHGlobalAnsi(m_StatusMsg.pFileName);
-				pSts->pFileName=(int *)pmem.ToPointer();
-				IntPtr pSrc = Marshal.StringToHGlobalAnsi(m_StatusMsg.pMsgStr);
-				pSts->pMsgStr = pSts->pMsgDesc = (int *)pSrc.ToPointer();
+				pSts->pFileName = (int *)Marshal.StringToHGlobalAnsi(m_StatusMsg.pFileName);
+				pSts->pMsgStr = pSts->pMsgDesc = (int *)Marshal.StringToHGlobalAnsi(m_StatusMsg.pMsgStr);
 			}
 			else{
 				pSts->iType = 1;
 				pSts->iStatusNum = (int)CCtrlErrorDetail.ControllerErrorCode.DWNLDR_SN_E_NO_DWNLDR;
-				pSts->pFileName = (int*)0;
-				pSts->pMsgStr = (int*)0;
+				pSts->pFileName = null;
+				pSts->pMsgStr = null;
 				pSts->fPerc = 0.0f;
-				pSts->pMsgDesc = (int*)0;
+				pSts->pMsgDesc = null;
 			}
 		}
 
