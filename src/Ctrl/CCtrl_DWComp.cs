@@ -29,7 +29,7 @@ namespace Ctrl
 
 		public delegate bool DWProc();
 		public DWProc[] m_pFuncTbl;
-		private DWComp.CDWComp m_DwComp;
+		private CDWComp m_DwComp;
 		private bool m_bNeedToTerminate;
 		private DwStageCode m_CurrentStage;
 
@@ -54,7 +54,7 @@ namespace Ctrl
 		public CCtrl_DWComp(DownloaderParamReader.CParamReader pParam)
 		{
 			m_ParamReader = pParam;
-			m_DwComp = new DWComp.CDWComp(pParam);
+			m_DwComp = new CDWComp(pParam);
 			m_StatusMsg = new StatusMsgForNet();
 			m_ErrorDetail = new CCtrlErrorDetail();
 			m_CurrentStage = DwStageCode.CTRL_STS_DW_ON_INITIALIZE;
@@ -97,7 +97,7 @@ namespace Ctrl
 				// With three steps, the call that moves the index from 2 to 3 returns 2.
 				if(m_iCurrentIdx == m_iTotalFuncNum){
 					iRet = 2;
-					System.Diagnostics.Debug.WriteLine("DW Completed");
+					Debug.WriteLine("DW Completed");
 				}
 			}
 			return iRet;

@@ -23,7 +23,7 @@ namespace Ctrl
 		private Thread m_pProcThread;
 		private string m_XMLFileName;
 		private bool m_bPause;
-		private Ctrl.CCtrlErrorDetail m_ErrorDetail;
+		private CCtrlErrorDetail m_ErrorDetail;
 		// constructor
 		#region "constructor and destructor"
 		public CCtrl_Main()
