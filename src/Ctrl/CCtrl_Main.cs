@@ -64,8 +64,8 @@ namespace Ctrl
 		/// Cancel the download process
 		/// </summary>
 		/// <returns>
-		/// returns DWNLDR_SN_E_NO_ERROR if the interruption requirement was successfully processed.
-		/// returns DWNLDR_SN_E_COPY_NOT_READY if there's no working thread
+		/// returns 0 if the interruption requirement was successfully processed.
+		/// returns DWNLDR_SN_E_NO_DWNLDR if there's no working thread
 		/// </returns>
 		public int Cancel() 
 		{
