@@ -38,7 +38,7 @@ namespace DWComp
 		public bool verifyImageFile(string pFile)
 		{
 			return Run(() => {
-				if(IGComp.CIGComp.GetFileMD5(Path.Combine(m_ParamReader.m_SourceDir, pFile)) != IGComp.CIGComp.GetFileMD5(Path.Combine(m_TargetPath, pFile))){
+				if(IGComp.CIGComp.GetFileMD5(Path.Combine(m_TargetPath, pFile)).Equals(m_ParamReader.m_ImageMd5s[Array.IndexOf(m_ParamReader.m_ImageFiles, pFile)], StringComparison.OrdinalIgnoreCase) != true){
 					throw new IOException(pFile);
 				}
 			});
